@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace bradaLin.Tests
+{
+    public class RulesTests
+    {
+        private static Document WarehouseDocument(bool taxGross)
+        {
+            tax vat = new tax() { taxId = 1, amount = 23 };
+            return new Document()
+            {
+                taxGross = taxGross,
+                orderDocumentItems = new List<DocumentItems>()
+                {
+                    new DocumentItems() { id = 1, amount = 1, tax = vat, priceNet = new Price() { amount = 99m }, priceGross = new Price() { amount = 123m } },
+                    new DocumentItems() { id = 2, amount = 2, tax = vat, priceNet = new Price() { amount = 10m }, priceGross = new Price() { amount = 12.30m } }
+                }
+            };
+        }
+
+        [Fact]
+        public void RecalcTaxes_DerivesNetFromGrossOrGrossFromNet_OneLinePerRate()
+        {
+            InvoiceTax gross = Assert.Single(new CommonDocument(WarehouseDocument(true)).Taxex);
+            Assert.Equal(147.60m, gross.Brutto);
+            Assert.Equal(120.00m, gross.Netto);
+
+            InvoiceTax net = Assert.Single(new CommonDocument(WarehouseDocument(false)).Taxex);
+            Assert.Equal(119m, net.Netto);
+            Assert.Equal(146.37m, net.Brutto);
+        }
+    }
+}
