@@ -794,9 +794,9 @@ namespace bradaLin
 
                 int size = 50;
                 resource += "?access_token=" + Api.POSToken.access_token + "&groups=ALL";
-                // ToShortDateString follows the current thread culture, so the date format sent to
-                // the server changes with the machine's regional settings.
-                resource += "&fromDate=" + from.ToShortDateString() + "&toDate=" + to.AddDays(1).ToShortDateString();
+                // Dates go out as yyyy-MM-dd with the invariant culture, as in the service's other
+                // requests, so the host locale cannot change them.
+                resource += "&fromDate=" + from.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "&toDate=" + to.AddDays(1).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 RestClient client = new RestClient(serwer);
                 int page = 0;
                 resource += "&size=" + size;

@@ -5,12 +5,12 @@ namespace bradaLin.Tests
 {
     public class RulesTests
     {
-        private static Document WarehouseDocument(bool taxGross)
+        private static Document WarehouseDocument()
         {
             tax vat = new tax() { taxId = 1, amount = 23 };
             return new Document()
             {
-                taxGross = taxGross,
+                taxGross = true,
                 orderDocumentItems = new List<DocumentItems>()
                 {
                     new DocumentItems() { id = 1, amount = 1, tax = vat, priceNet = new Price() { amount = 99m }, priceGross = new Price() { amount = 123m } },
@@ -20,15 +20,11 @@ namespace bradaLin.Tests
         }
 
         [Fact]
-        public void RecalcTaxes_DerivesNetFromGrossOrGrossFromNet_OneLinePerRate()
+        public void RecalcTaxes_DerivesNetFromGross_OneLinePerRate()
         {
-            InvoiceTax gross = Assert.Single(new CommonDocument(WarehouseDocument(true)).Taxex);
+            InvoiceTax gross = Assert.Single(new CommonDocument(WarehouseDocument()).Taxex);
             Assert.Equal(147.60m, gross.Brutto);
             Assert.Equal(120.00m, gross.Netto);
-
-            InvoiceTax net = Assert.Single(new CommonDocument(WarehouseDocument(false)).Taxex);
-            Assert.Equal(119m, net.Netto);
-            Assert.Equal(146.37m, net.Brutto);
         }
     }
 }

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+using DocType = bradaLin.CommonDocument.DocType;
+
+namespace bradaLin.Tests
+{
+    /// <summary>
+    /// One test a job, through the library's own calls against the services' stand-in, checked
+    /// against stubs/Services/sample.json.
+    /// </summary>
+    public class JobsTests : IClassFixture<StandIn>
+    {
+        private static readonly DateTime From = new DateTime(2024, 3, 1), To = new DateTime(2024, 3, 31);
+        private readonly StandIn stand;
+
+        public JobsTests(StandIn stand)
+        {
+            this.stand = stand;
+            stand.Init();
+        }
+
+        private static List<OrgInfo> PosOrgs()
+        {
+            Api.GetPOSToken();
+            return OrgInfo.PosOrganizations;
+        }
+
+        [Fact]
+        public void SignIn_KeepsTokenUntilForced_ReloadsOrganisations_WrongPasswordGivesNull()
+        {
+            TokenInfo pos = Api.GetPOSToken(true);
+            Assert.False(string.IsNullOrEmpty(pos.access_token));
+            Assert.Same(pos, Api.GetPOSToken());
+            Assert.NotEqual(pos.access_token, Api.GetPOSToken(true).access_token);
+            Assert.Equal(new[] { 1, 2 }, OrgInfo.PosOrganizations.Select(o => o.id));
+
+            Assert.NotNull(Api.GetStockToken(true));
+            Assert.Equal(new[] { 10 }, OrgInfo.StockOrganizations.Select(o => o.id));
+            Assert.NotNull(Api.GetStockTokenNew(true));
+            Assert.Equal(new[] { 20 }, OrgInfo.StockOrganizationsNew.Select(o => o.id));
+
+            Api.InitPOS(stand.Address + "pos/", "kasa@example.com", "wrong", "pos-client", "pos-secret", 1);
+            Assert.Null(Api.GetPOSToken(true));
+            Api.InitStock(stand.Address + "stock/", "magazyn@example.com", "wrong", "stock-client", "stock-secret", 10);
+            Assert.Null(Api.GetStockToken(true));
+            Api.InitStockNew(stand.Address + "stocknew/", "sklep@example.com", "wrong", "gs-client", "gs-secret");
+            Assert.Null(Api.GetStockTokenNew(true));
+        }
+
+        [Fact]
+        public void Organisations_AndStocks_AreFoundById()
+        {
+            Assert.Equal("Kawiarnia", OrgInfo.GetOrgById(2, PosOrgs()).name);
+            Assert.Null(OrgInfo.GetOrgById(3, PosOrgs()));
+
+            StockInfo.GetStockStocks(10);
+            Assert.Equal(new[] { "Magazyn główny", "Bar" }, StockInfo.Stocks.Select(s => s.name));
+            Assert.Equal("Magazyny", StockInfo.GetOrgById(10, OrgInfo.GeStockOrganizations()).name);
+        }
+
+        [Fact]
+        public void Invoices_OfEachKind_ComeWithTheirOrganisation()
+        {
+            List<CommonDocument> docs = CommonDocument.GetDocuments(DocType.Faktury, From, To, PosOrgs());
+            Assert.Equal(new[] { 101, 201 }, docs.Select(d => d.id));
+            Assert.Equal(new[] { 1, 2 }, docs.Select(d => d.Org.id));
+
+            CommonDocument doc = docs[0];
+            Assert.Equal("FV/1/03/2024", doc.DocumentNumber.fullNumber);
+            Assert.Equal("NORMAL", doc.ForeginNumber);
+            Assert.Equal(new DateTime(2024, 3, 5, 12, 0, 0), doc.Dates.dateIssue);
+            Assert.Equal("Jan Kowalski", doc.Customer.name);
+            Assert.Equal("5250001009", doc.Customer.taxIdNo);
+            Assert.Equal("Warszawa", doc.Customer.address.city);
+            Assert.Equal(new[] { "Obiad", "Kawa", "Ciasto" }, doc.Items.Select(i => i.name));
+            Assert.Equal(new[] { "GTU_12" }, doc.Gtu);
+            Assert.Equal(new[] { (100m, 123m), (50m, 54m) }, doc.Taxex.Select(t => (t.Netto, t.Brutto)));
+            Assert.Equal((150m, 177m), (doc.Netto.amount, doc.Brutto.amount));
+            Assert.Equal(new[] { true, false }, doc.Payments.Select(p => p.IsTransfer));
+
+            Assert.Equal(new[] { 102 }, CommonDocument.GetDocuments(DocType.Zaliczkowe, From, To, PosOrgs()).Select(d => d.id));
+            Assert.Equal(new[] { 103 }, CommonDocument.GetDocuments(DocType.Korekty, From, To, PosOrgs()).Select(d => d.id));
+        }
+
+        [Fact]
+        public void WarehouseDocuments_SkipChannelOnes_TakePaymentAndDatesFromCustomFields()
+        {
+            Api.GetStockTokenNew();
+            CommonDocument doc = Assert.Single(CommonDocument.GetDocuments(DocType.WZ, From, To, OrgInfo.StockOrganizationsNew));
+            Assert.Equal(501, doc.id);
+            Assert.Equal(20, doc.Org.id);
+            Assert.Equal("WZ/GS/1", doc.DocumentNumber.fullNumber);
+            Assert.Equal("ZAM/15", doc.ForeginNumber);
+            Assert.Equal((5, "Sklep 1"), (doc.stockId, doc.stockName));
+            Assert.Equal(("Odbiorca", "2223334455", "Gdańsk"), (doc.Customer.name, doc.Customer.taxIdNo, doc.Customer.address.city));
+            Assert.Equal(new DateTime(2024, 3, 8, 10, 0, 0), doc.Dates.dateIssue);
+            Assert.Equal(new DateTime(2024, 3, 22), doc.Dates.datePay);
+            Assert.Equal(new DateTime(2024, 3, 9), doc.Dates.deliverDate);
+            InvoicePayment payment = Assert.Single(doc.Payments);
+            Assert.Equal(("TRANSFER", 123.00m, new DateTime(2024, 3, 22)), (payment.paymentType, payment.pricePaid.amount, payment.paymentDate));
+            InvoiceTax tax = Assert.Single(doc.Taxex);
+            Assert.Equal((23m, 100m, 123m), (tax.tax.amount, tax.Netto, tax.Brutto));
+            Assert.Equal("Chleb", Assert.Single(doc.Items).name);
+        }
+
+        [Fact]
+        public void CostReport_GivesOneDocumentPerStockAndDay()
+        {
+            Api.GetStockToken();
+            List<CommonDocument> docs = CommonDocument.GetDocuments(DocType.RozchódSprzedaży, From, To, OrgInfo.StockOrganizations);
+            Assert.Equal(new[] { ("Magazyn główny", 5, 50m, 61.5m), ("Magazyn główny", 6, 40m, 49.2m), ("Bar", 5, 20m, 24.6m) },
+                docs.Select(d => (d.stockName, d.Dates.dateIssue.Day, d.Netto.amount, d.Brutto.amount)));
+            Assert.All(docs, d => Assert.Equal(10, d.Org.id));
+        }
+
+        [Fact]
+        public void ShiftReports_CarryFiscalNumberAndDetails()
+        {
+            List<OrgInfo> orgs = new List<OrgInfo>() { OrgInfo.GetOrgById(1, PosOrgs()) };
+            CommonDocument doc = Assert.Single(CommonDocument.GetDocuments(DocType.RaportSprzedaży, From, To, orgs));
+            Assert.Equal("RSK1[ABC12345]-050324[42]", doc.DocumentNumber.fullNumber);
+            Assert.Equal(new DateTime(2024, 3, 5, 22, 0, 0), doc.Dates.datePay);
+            Assert.Equal(640m, doc.Brutto.amount);
+            Assert.Equal(new[] { ("CASH", 440m), ("CARD", 200m) }, doc.Payments.Select(p => (p.paymentType, p.pricePaid.amount)));
+            Assert.Equal(new[] { (400m, 492m), (137.04m, 148m) }, doc.Taxex.Select(t => (t.Netto, t.Brutto)));
+
+            PosReport report = PosReport.GetReports(From, To, orgs[0]).Single(r => r.id == 42);
+            Assert.Equal(31, report.details.billsCount);
+        }
+
+        [Fact]
+        public void StockInvoices_OnlyClosed_TotalsSummedFromItems_AllPages()
+        {
+            Api.GetStockTokenNew();
+            List<CommonDocument> docs = CommonDocument.GetDocuments(DocType.FakturyGoStock, From, To, OrgInfo.StockOrganizationsNew);
+            Assert.Equal(501, docs.Count);
+            CommonDocument doc = docs[0];
+            Assert.Equal("FV/GS/1/03/2024", doc.DocumentNumber.fullNumber);
+            Assert.Equal("Firma Sp. z o.o.", doc.Customer.name);
+            Assert.Equal(new DateTime(2024, 3, 11), doc.Dates.dateIssue);
+            Assert.Equal((150m, 177m), (doc.Netto.amount, doc.Brutto.amount));
+            Assert.True(doc.taxGross);
+            Assert.Equal(new[] { (100m, 123m), (50m, 54m) }, doc.Taxex.Select(t => (t.Netto, t.Brutto)));
+            Assert.Equal(new[] { "Usługa", "Dostawa" }, doc.Items.Select(i => i.name));
+        }
+
+        [Fact]
+        public void OldStockDocuments_HaveStockNames_TagPayments_RecalculatedTaxes()
+        {
+            OrgInfo org = new OrgInfo() { id = 10 };
+            Document purchase = Assert.Single(Document.GetDocuments(DocType.PZ, From, To, org));
+            Assert.Equal("Magazyn główny", purchase.stockName);
+            CommonDocument doc = purchase.CommonDocument;
+            Assert.Equal("FV/DOST/77", doc.ForeginNumber);
+            Assert.Equal("Hurtownia", doc.Customer.name);
+            Assert.Equal(new[] { (119m, 146.37m), (3.71m, 4.01m) }, doc.Taxex.Select(t => (t.Netto, t.Brutto)));
+            InvoicePayment payment = Assert.Single(doc.Payments);
+            Assert.Equal(("BANK", 150.38m, true), (payment.paymentType, payment.pricePaid.amount, payment.IsTransfer));
+
+            Document transfer = Assert.Single(Document.GetDocuments(DocType.MM, From, To, org));
+            Assert.Equal(("Bar", "Magazyn główny"), (transfer.stockName, transfer.stockFromName));
+            Assert.Null(transfer.CommonDocument.Payments);
+        }
+    }
+}
