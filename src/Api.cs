@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
+using RestSharp.Contrib;
 using System;
 
 namespace bradaLin
@@ -96,9 +97,9 @@ namespace bradaLin
                 return POSToken;
             }
 
-            // Credentials are concatenated into the query string without escaping, so characters
-            // such as '&' or '#' in a password would split or cut the query.
-            string url = "/oauth/token?client_id=" + Api.PosClientId + "&client_secret=" + Api.PosClientSecret + "&grant_type=password&username=" + Api.PosEmail + "&password=" + Api.PosPassword;
+            // Credentials are escaped, so characters such as '&', '#' or '+' in a password reach
+            // the service as they are.
+            string url = "/oauth/token?client_id=" + HttpUtility.UrlEncode(Api.PosClientId) + "&client_secret=" + HttpUtility.UrlEncode(Api.PosClientSecret) + "&grant_type=password&username=" + HttpUtility.UrlEncode(Api.PosEmail) + "&password=" + HttpUtility.UrlEncode(Api.PosPassword);
 
 
 
@@ -132,7 +133,7 @@ namespace bradaLin
 
 
 
-            string url = "/oauth/token?client_id=" + Api.StockClientId + "&client_secret=" + Api.StockClientSecret + "&grant_type=password&username=" + Api.StockEmail + "&password=" + Api.StockPassword;
+            string url = "/oauth/token?client_id=" + HttpUtility.UrlEncode(Api.StockClientId) + "&client_secret=" + HttpUtility.UrlEncode(Api.StockClientSecret) + "&grant_type=password&username=" + HttpUtility.UrlEncode(Api.StockEmail) + "&password=" + HttpUtility.UrlEncode(Api.StockPassword);
 
             var client = new RestClient(Api.StockSerwer);
 
@@ -158,7 +159,7 @@ namespace bradaLin
             {
                 return StockTokenNew;
             }
-            string url = "/oauth/token?client_id=" + Api.StockNewClientId + "&client_secret=" + Api.StockNewClientSecret + "&grant_type=password&username=" + Api.StockNewEmail + "&password=" + Api.StockNewPassword;
+            string url = "/oauth/token?client_id=" + HttpUtility.UrlEncode(Api.StockNewClientId) + "&client_secret=" + HttpUtility.UrlEncode(Api.StockNewClientSecret) + "&grant_type=password&username=" + HttpUtility.UrlEncode(Api.StockNewEmail) + "&password=" + HttpUtility.UrlEncode(Api.StockNewPassword);
             var client = new RestClient(Api.StockNewSerwer);
 
             var request = new RestRequest(url, Method.GET);

@@ -73,7 +73,7 @@ namespace bradaLin
             }
         }
         /// <summary>
-        /// Reservation invoices and stock invoices have no branch here and yield 0.
+        /// Reservation invoices have no branch here and yield 0.
         /// </summary>
         public int id
         {
@@ -94,6 +94,10 @@ namespace bradaLin
                 else if (newdocument != null)
                 {
                     return newdocument.id;
+                }
+                else if (gsInv != null)
+                {
+                    return gsInv.id;
                 }
                 else return 0;
             }

@@ -384,7 +384,7 @@ namespace bradaLin
         /// Terminals are loaded first, because each report's terminal is then matched by uniqueId
         /// against the cached list to fill in FiscalUniqueNumber. The request sends groups twice,
         /// dates as invariant yyyy-MM-dd (day precision only) and one page of at most 900 reports.
-        /// If no reports come back, the result is null, not an empty list.
+        /// If no reports come back, the result is an empty list; without a token it is null.
         /// </summary>
         public static List<PosReport> GetReports(DateTime from, DateTime to, OrgInfo org)
         {
@@ -440,9 +440,8 @@ namespace bradaLin
                         // that report.
                         report.details = getReportDetails(report, org.id, serwer);
                     }
-
-                    return result;
                 }
+                return result;
             }
             return null;
 

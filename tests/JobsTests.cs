@@ -118,15 +118,15 @@ namespace bradaLin.Tests
         [Fact]
         public void ShiftReports_CarryFiscalNumberAndDetails()
         {
-            List<OrgInfo> orgs = new List<OrgInfo>() { OrgInfo.GetOrgById(1, PosOrgs()) };
-            CommonDocument doc = Assert.Single(CommonDocument.GetDocuments(DocType.RaportSprzedaży, From, To, orgs));
+            CommonDocument doc = Assert.Single(CommonDocument.GetDocuments(DocType.RaportSprzedaży, From, To, PosOrgs()));
+            Assert.Equal(1, doc.Org.id);
             Assert.Equal("RSK1[ABC12345]-050324[42]", doc.DocumentNumber.fullNumber);
             Assert.Equal(new DateTime(2024, 3, 5, 22, 0, 0), doc.Dates.datePay);
             Assert.Equal(640m, doc.Brutto.amount);
             Assert.Equal(new[] { ("CASH", 440m), ("CARD", 200m) }, doc.Payments.Select(p => (p.paymentType, p.pricePaid.amount)));
             Assert.Equal(new[] { (400m, 492m), (137.04m, 148m) }, doc.Taxex.Select(t => (t.Netto, t.Brutto)));
 
-            PosReport report = PosReport.GetReports(From, To, orgs[0]).Single(r => r.id == 42);
+            PosReport report = PosReport.GetReports(From, To, PosOrgs()[0]).Single(r => r.id == 42);
             Assert.Equal(31, report.details.billsCount);
         }
 
@@ -135,7 +135,7 @@ namespace bradaLin.Tests
         {
             Api.GetStockTokenNew();
             List<CommonDocument> docs = CommonDocument.GetDocuments(DocType.FakturyGoStock, From, To, OrgInfo.StockOrganizationsNew);
-            Assert.Equal(501, docs.Count);
+            Assert.Equal(new[] { 601 }.Concat(Enumerable.Range(1000, 500)), docs.Select(d => d.id));
             CommonDocument doc = docs[0];
             Assert.Equal("FV/GS/1/03/2024", doc.DocumentNumber.fullNumber);
             Assert.Equal("Firma Sp. z o.o.", doc.Customer.name);
