@@ -73,7 +73,7 @@ namespace bradaLin
             }
         }
         /// <summary>
-        /// Reservation invoices have no branch here and yield 0.
+        /// A document with no source yields 0.
         /// </summary>
         public int id
         {
@@ -98,6 +98,10 @@ namespace bradaLin
                 else if (gsInv != null)
                 {
                     return gsInv.id;
+                }
+                else if (invoiceRes != null)
+                {
+                    return invoiceRes.id;
                 }
                 else return 0;
             }
@@ -128,6 +132,10 @@ namespace bradaLin
                 else if (this.gsInv != null && this.gsInv.recipient != null)
                 {
                     return gsInv.recipient.Customer;
+                }
+                else if (this.invoiceRes != null)
+                {
+                    return new contact() { name = invoiceRes.recipientName, taxIdNo = invoiceRes.recipientTaxIdNoValue, address = new address(invoiceRes.recipientAddress) }.Customer;
                 }
                 return null;
             }
@@ -285,13 +293,22 @@ namespace bradaLin
                     }
                     return retval;
                 }
+                else if (invoiceRes != null)
+                {
+                    List<InvoiceItem> retval = new List<InvoiceItem>();
+                    foreach (InvoiceResItem item in invoiceRes.items)
+                    {
+                        retval.Add(new InvoiceItem(item));
+                    }
+                    return retval;
+                }
                 else return null;
             }
         }
 
         /// <summary>
-        /// Returns null rather than an empty list for reservation invoices, stock invoices, and
-        /// documents with no tags or custom fields.
+        /// Returns null rather than an empty list for stock invoices, and documents with no tags or
+        /// custom fields.
         /// </summary>
         public List<InvoicePayment> Payments
         {
@@ -367,6 +384,15 @@ namespace bradaLin
                 {
                     return null;
                 }
+                else if (this.invoiceRes != null)
+                {
+                    List<InvoicePayment> retval = new List<InvoicePayment>();
+                    foreach (InvoiceResPayment item in invoiceRes.payments)
+                    {
+                        retval.Add(new InvoicePayment(item));
+                    }
+                    return retval;
+                }
                 return null;
             }
         }
@@ -396,6 +422,10 @@ namespace bradaLin
                 else if (gsInv != null)
                 {
                     return new documentNumber() { fullNumber = gsInv.document_number.full_number };                        
+                }
+                else if (invoiceRes != null)
+                {
+                    return new documentNumber() { fullNumber = invoiceRes.fullNumber };
                 }
                 
                 return null;
@@ -462,6 +492,10 @@ namespace bradaLin
                 else if (gsInv != null)
                 {
                     return gsInv.InvoiceDates;
+                }
+                else if (invoiceRes != null)
+                {
+                    return new invoiceDates() { dateIssue = invoiceRes.issueDate, dateSale = invoiceRes.saleDate };
                 }
 
                 return new invoiceDates();
@@ -586,6 +620,10 @@ namespace bradaLin
                     }
                     return p;
                 }
+                else if (invoiceRes != null)
+                {
+                    return invoiceRes.totalPriceGross;
+                }
                 return new Price();
             }
         }
@@ -604,6 +642,10 @@ namespace bradaLin
                 else if (gsInv!=null)
                 {
                     return gsInv.calculation_type == "GROSS";
+                }
+                else if (invoiceRes != null)
+                {
+                    return invoiceRes.taxGross;
                 }
                 return false;
             }
@@ -641,12 +683,12 @@ namespace bradaLin
 
                 }
 
-                if (type == DocType.FakturyRezerwacje)
+                if (type == DocType.FakturyRezerwacje && item == ImportOrgs[0])
                 {
                     try
                     {
                         // Reservation invoices do not depend on the organisation, so they are
-                        // fetched again for every organisation in the list.
+                        // fetched once, with the first organisation in the list.
                         foreach (InvoiceReservation inv in InvoiceReservation.GetInvoices(type, from, to))
                         {
                             retval.Add(inv.CommonDocument);

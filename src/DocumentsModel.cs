@@ -188,12 +188,21 @@ namespace bradaLin
 
         }
 
+        public InvoicePayment(InvoiceResPayment rp)
+        {
+            this.id = rp.id;
+            this.paymentType = rp.name;
+            this.pricePaid = rp.price;
+            this.paymentDate = rp.paidAt;
+            this.paid = rp.paid;
+        }
+
         public bool IsTransfer
         {
 
-            // Any payment type containing "TRANSFER" or "BANK", in any case, counts as a transfer.
-            // A null paymentType throws.
-            get { return paymentType.ToUpper().Contains("TRANSFER") || paymentType.ToUpper().Contains("BANK") ; }
+            // Any payment type containing "TRANSFER", "BANK" or, as reservation payments name it,
+            // "PRZELEW", in any case, counts as a transfer. A null paymentType throws.
+            get { return paymentType.ToUpper().Contains("TRANSFER") || paymentType.ToUpper().Contains("BANK") || paymentType.ToUpper().Contains("PRZELEW"); }
         }
 
     }

@@ -583,6 +583,15 @@ namespace bradaLin
                 this.city = gsadres.city;
             }
         }
+        public address(InvoiceResAdress resadres)
+        {
+            if (resadres != null)
+            {
+                this.street = resadres.street;
+                this.zipCode = resadres.zip;
+                this.city = resadres.city;
+            }
+        }
         public address()
         { }
     }
@@ -924,6 +933,13 @@ namespace bradaLin
             this.priceSum = gsitem.total_price_net_money;
             // Assumes tax is present; a null gsitem.tax throws here.
             this.tax = gsitem.tax.Tax;
+        }
+        public InvoiceItem(InvoiceResItem resitem)
+        {
+            this.id = resitem.id;
+            this.name = resitem.name;
+            this.price = resitem.price;
+            this.tax = new tax() { amount = resitem.tax.amount, name = resitem.tax.name };
         }
         public InvoiceItem(GSInvItem invitem)
         {

@@ -85,6 +85,27 @@ namespace bradaLin.Tests
         }
 
         [Fact]
+        public void ReservationInvoices_ComeOnce_WithTheirContent()
+        {
+            List<CommonDocument> docs = CommonDocument.GetDocuments(DocType.FakturyRezerwacje, From, To, PosOrgs());
+            Assert.Equal(new[] { 701, 702 }, docs.Select(d => d.id));
+            Assert.All(docs, d => Assert.Equal(1, d.Org.id));
+
+            CommonDocument doc = docs[0];
+            Assert.Equal("FR/1/03/2024", doc.DocumentNumber.fullNumber);
+            Assert.Equal((new DateTime(2024, 3, 5), new DateTime(2024, 3, 4)), (doc.Dates.dateIssue, doc.Dates.dateSale));
+            Assert.Equal((540m, true), (doc.Brutto.amount, doc.taxGross));
+            Assert.Equal(("Pensjonat Pod Lasem", "7360001122"), (doc.Customer.name, doc.Customer.taxIdNo));
+            Assert.Equal(("Leśna 3", "Zakopane", "34-500"), (doc.Customer.address.street, doc.Customer.address.city, doc.Customer.address.zipCode));
+            InvoiceItem item = Assert.Single(doc.Items);
+            Assert.Equal((1, "Nocleg", 270m, 8m), (item.id, item.name, item.price.amount, item.tax.amount));
+            InvoicePayment payment = Assert.Single(doc.Payments);
+            Assert.Equal((1, "Przelew", 540m, new DateTime(2024, 3, 6), true, true),
+                (payment.id, payment.paymentType, payment.pricePaid.amount, payment.paymentDate, payment.paid, payment.IsTransfer));
+            Assert.False(Assert.Single(docs[1].Payments).IsTransfer);
+        }
+
+        [Fact]
         public void WarehouseDocuments_SkipChannelOnes_TakePaymentAndDatesFromCustomFields()
         {
             Api.GetStockTokenNew();
