@@ -59,6 +59,8 @@ namespace bradaLin
                                 stockName = st.name,
                                 totalPriceNet = new Price() { amount = dat.costNet, currency = dat.currency },
                                 totalPriceGross = new Price() { amount = dat.costGross, currency = dat.currency },
+                                // A cost line has no items; an empty list keeps Items and Taxex readable.
+                                orderDocumentItems = new List<DocumentItems>(),
 
 
                             };

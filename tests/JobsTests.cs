@@ -133,7 +133,7 @@ namespace bradaLin.Tests
             List<CommonDocument> docs = CommonDocument.GetDocuments(DocType.RozchódSprzedaży, From, To, OrgInfo.StockOrganizations);
             Assert.Equal(new[] { ("Magazyn główny", 5, 50m, 61.5m), ("Magazyn główny", 6, 40m, 49.2m), ("Bar", 5, 20m, 24.6m) },
                 docs.Select(d => (d.stockName, d.Dates.dateIssue.Day, d.Netto.amount, d.Brutto.amount)));
-            Assert.All(docs, d => Assert.Equal(10, d.Org.id));
+            Assert.All(docs, d => Assert.Equal((10, 0, 0), (d.Org.id, d.Items.Count, d.Taxex.Count)));
         }
 
         [Fact]
