@@ -32,8 +32,12 @@ namespace bradaLin.Tests
         {
             TokenInfo pos = Api.GetPOSToken(true);
             Assert.False(string.IsNullOrEmpty(pos.access_token));
+            Assert.InRange(pos.ExpireOn, DateTime.Now.AddSeconds(3400), DateTime.Now.AddSeconds(3480));
             Assert.Same(pos, Api.GetPOSToken());
             Assert.NotEqual(pos.access_token, Api.GetPOSToken(true).access_token);
+            TokenInfo expired = Api.POSToken;
+            expired.ExpireOn = DateTime.Now;
+            Assert.NotSame(expired, Api.GetPOSToken());
             Assert.Equal(new[] { 1, 2 }, OrgInfo.PosOrganizations.Select(o => o.id));
 
             Assert.NotNull(Api.GetStockToken(true));
@@ -82,6 +86,15 @@ namespace bradaLin.Tests
 
             Assert.Equal(new[] { 102 }, CommonDocument.GetDocuments(DocType.Zaliczkowe, From, To, PosOrgs()).Select(d => d.id));
             Assert.Equal(new[] { 103 }, CommonDocument.GetDocuments(DocType.Korekty, From, To, PosOrgs()).Select(d => d.id));
+        }
+
+        [Fact]
+        public void InvoiceFetchFailures_AreSwallowed()
+        {
+            List<OrgInfo> unknown = new List<OrgInfo>() { new OrgInfo() { id = 99, serverParameters = new serverParameters() { fullAddress = stand.Address + "nowhere/" } } };
+            Assert.Empty(CommonDocument.GetDocuments(DocType.Faktury, From, To, unknown));
+            Api.InitReservation(stand.Address + "reservation/", "wrong");
+            Assert.Empty(CommonDocument.GetDocuments(DocType.FakturyRezerwacje, From, To, unknown));
         }
 
         [Fact]

@@ -26,5 +26,29 @@ namespace bradaLin.Tests
             Assert.Equal(147.60m, gross.Brutto);
             Assert.Equal(120.00m, gross.Netto);
         }
+
+        [Fact]
+        public void FiscalNumber_IsTakenFromTheFirstPrinterNameWithAComma_OrIsEmpty()
+        {
+            terminal t = new terminal()
+            {
+                settings = new List<settings>()
+                {
+                    new settings() { name = "SCREENS", setup = "[{\"Name\":\"Screen,WRONG\"}]" },
+                    new settings() { name = "PRINTERS", setup = "[{\"Name\":\"Kitchen\"},{\"Name\":\"Posnet,FIS001,LAN\"}]" }
+                }
+            };
+            Assert.Equal("FIS001", t.FiscalUniqueNumberCalc);
+            Assert.Equal("FIS001", t.FiscalUniqueNumber);
+            Assert.Equal("", new terminal() { settings = new List<settings>() }.FiscalUniqueNumberCalc);
+        }
+
+        [Fact]
+        public void WarehousePayment_NeedsAPaymentType_NoCustomFieldsGiveNull()
+        {
+            GSDocument amountOnly = new GSDocument() { custom_fields = new List<CustomField>() { new CustomField() { slug = "kwota", value = "10.50" } } };
+            Assert.Empty(new CommonDocument(amountOnly).Payments);
+            Assert.Null(new CommonDocument(new GSDocument() { custom_fields = new List<CustomField>() }).Payments);
+        }
     }
 }
