@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
-using RestSharp.Contrib;
 using System;
 
 namespace bradaLin
@@ -97,15 +96,17 @@ namespace bradaLin
                 return POSToken;
             }
 
-            // Credentials are escaped, so characters such as '&', '#' or '+' in a password reach
-            // the service as they are.
-            string url = "/oauth/token?client_id=" + HttpUtility.UrlEncode(Api.PosClientId) + "&client_secret=" + HttpUtility.UrlEncode(Api.PosClientSecret) + "&grant_type=password&username=" + HttpUtility.UrlEncode(Api.PosEmail) + "&password=" + HttpUtility.UrlEncode(Api.PosPassword);
+            // Credentials travel form-encoded in the body of a POST, so they stay out of URLs and
+            // logs, and characters such as '&', '#' or '+' in a password reach the service as they
+            // are.
+            string url = "/oauth/token";
 
 
 
             var client = new RestClient(Api.PosSerwer);
 
-            var request = new RestRequest(url, Method.GET);
+            var request = new RestRequest(url, Method.POST);
+            request.AddParameter("client_id", Api.PosClientId).AddParameter("client_secret", Api.PosClientSecret).AddParameter("grant_type", "password").AddParameter("username", Api.PosEmail).AddParameter("password", Api.PosPassword);
             var queryResult = client.Execute<TokenInfo>(request);
             var d = queryResult.Data;
             // A failed request leaves Data null; the old token stays cached and null is returned
@@ -133,11 +134,12 @@ namespace bradaLin
 
 
 
-            string url = "/oauth/token?client_id=" + HttpUtility.UrlEncode(Api.StockClientId) + "&client_secret=" + HttpUtility.UrlEncode(Api.StockClientSecret) + "&grant_type=password&username=" + HttpUtility.UrlEncode(Api.StockEmail) + "&password=" + HttpUtility.UrlEncode(Api.StockPassword);
+            string url = "/oauth/token";
 
             var client = new RestClient(Api.StockSerwer);
 
-            var request = new RestRequest(url, Method.GET);
+            var request = new RestRequest(url, Method.POST);
+            request.AddParameter("client_id", Api.StockClientId).AddParameter("client_secret", Api.StockClientSecret).AddParameter("grant_type", "password").AddParameter("username", Api.StockEmail).AddParameter("password", Api.StockPassword);
             var queryResult = client.Execute<TokenInfo>(request);
             var d = queryResult.Data;
             if (d != null)
@@ -159,10 +161,11 @@ namespace bradaLin
             {
                 return StockTokenNew;
             }
-            string url = "/oauth/token?client_id=" + HttpUtility.UrlEncode(Api.StockNewClientId) + "&client_secret=" + HttpUtility.UrlEncode(Api.StockNewClientSecret) + "&grant_type=password&username=" + HttpUtility.UrlEncode(Api.StockNewEmail) + "&password=" + HttpUtility.UrlEncode(Api.StockNewPassword);
+            string url = "/oauth/token";
             var client = new RestClient(Api.StockNewSerwer);
 
-            var request = new RestRequest(url, Method.GET);
+            var request = new RestRequest(url, Method.POST);
+            request.AddParameter("client_id", Api.StockNewClientId).AddParameter("client_secret", Api.StockNewClientSecret).AddParameter("grant_type", "password").AddParameter("username", Api.StockNewEmail).AddParameter("password", Api.StockNewPassword);
             var queryResult = client.Execute<TokenInfo>(request);
             var d = queryResult.Data;
             if (d != null)

@@ -657,8 +657,8 @@ namespace bradaLin
         #region Static
 
         /// <summary>
-        /// Collects documents of one type for every listed organisation; failures in invoice and
-        /// reservation fetches are swallowed, while other types let exceptions propagate.
+        /// Collects documents of one type for every listed organisation; a failed fetch throws, for
+        /// invoices and reservation invoices with the failure as the inner exception.
         /// </summary>
         public static List<CommonDocument> GetDocuments(DocType type,DateTime from,DateTime to,List<OrgInfo> ImportOrgs)
         {
@@ -679,6 +679,7 @@ namespace bradaLin
                     }
                     catch (Exception e)
                     {
+                        throw new Exception("Invoices of organisation " + item.id + " could not be read", e);
                     }
 
                 }
@@ -694,9 +695,9 @@ namespace bradaLin
                             retval.Add(inv.CommonDocument);
                         }
                     }
-                    catch
+                    catch (Exception e)
                     {
-
+                        throw new Exception("Reservation invoices could not be read", e);
                     }
                 }
                 else if (type == DocType.MM || type == DocType.PZ || type == DocType.RW || type==DocType.WZ)

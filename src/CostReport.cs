@@ -30,6 +30,9 @@ namespace bradaLin
                 // Fills the shared StockInfo.Stocks list for this organisation before iterating
                 // it.
                 StockInfo.GetStockStocks(org.id);
+                // One counter runs over all the organisation's stocks, so each document of the
+                // report has an id of its own: 1, 2, 3...
+                int idgen = 1;
                 foreach(StockInfo st in StockInfo.Stocks)
                 {
                     var client = new RestSharp.RestClient(Api.StockSerwer);
@@ -40,17 +43,13 @@ namespace bradaLin
                     // Data is null if the request or deserialisation fails, which makes the
                     // following loop throw.
                     var d = queryResult.Data;
-                    // The counter restarts for each stock, so ids are idgen * org.id + st.id.
-                    // Example: org 5, stock 3 gives 3, 8, 13; different stocks can produce equal
-                    // ids.
-                    int idgen = 0;
                     foreach (CostReport rep in d)
                     {
                         foreach (bradaLin.Dates dat in rep.dates)
                         {
                             Document x = new Document()
                             {
-                                id = idgen * org.id + st.id,
+                                id = idgen,
                                 dateCreate = dat.date,
                                 dateDocument = dat.date,
                                 closeDate = dat.date,

@@ -103,10 +103,10 @@ namespace bradaLin
             this.id = di.id;
             this.tax = di.tax.Tax;
 
-            // These are not cloned, unlike the other constructors. A later add will change
-            // di.price_sum_net and di.price_sum_gross in place.
-            this.priceNetto = di.price_sum_net;
-            this.priceBrutto = di.price_sum_gross;
+            // The prices are cloned, as in the other constructors, so that later add calls leave
+            // the item's Price objects unchanged.
+            this.priceNetto = di.price_sum_net.Clone() as Price;
+            this.priceBrutto = di.price_sum_gross.Clone() as Price;
              
             // The tax is derived as gross minus net, not copied from the item.
             this.priceTax = new Price() { amount = priceBrutto.amount - priceNetto.amount };

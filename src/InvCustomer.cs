@@ -136,7 +136,7 @@ namespace bradaLin
                 {
                     return this.contact.taxIdNo;
                 }
-                else if (this.invCust != null && this.invCust.taxIdNo != null)
+                else if (this.invCust != null && this.invCust.taxIdNo != null && this.invCust.taxIdNo.value != null)
                 {
                     return this.invCust.taxIdNo.value;
                 }

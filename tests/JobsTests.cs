@@ -89,12 +89,12 @@ namespace bradaLin.Tests
         }
 
         [Fact]
-        public void InvoiceFetchFailures_AreSwallowed()
+        public void InvoiceFetchFailures_ReachTheCaller()
         {
             List<OrgInfo> unknown = new List<OrgInfo>() { new OrgInfo() { id = 99, serverParameters = new serverParameters() { fullAddress = stand.Address + "nowhere/" } } };
-            Assert.Empty(CommonDocument.GetDocuments(DocType.Faktury, From, To, unknown));
+            Assert.Contains("99", Assert.ThrowsAny<Exception>(() => CommonDocument.GetDocuments(DocType.Faktury, From, To, unknown)).Message);
             Api.InitReservation(stand.Address + "reservation/", "wrong");
-            Assert.Empty(CommonDocument.GetDocuments(DocType.FakturyRezerwacje, From, To, unknown));
+            Assert.ThrowsAny<Exception>(() => CommonDocument.GetDocuments(DocType.FakturyRezerwacje, From, To, unknown));
         }
 
         [Fact]
@@ -140,12 +140,12 @@ namespace bradaLin.Tests
         }
 
         [Fact]
-        public void CostReport_GivesOneDocumentPerStockAndDay()
+        public void CostReport_GivesOneDocumentPerStockAndDay_EachWithItsOwnId()
         {
             Api.GetStockToken();
             List<CommonDocument> docs = CommonDocument.GetDocuments(DocType.RozchódSprzedaży, From, To, OrgInfo.StockOrganizations);
-            Assert.Equal(new[] { ("Magazyn główny", 5, 50m, 61.5m), ("Magazyn główny", 6, 40m, 49.2m), ("Bar", 5, 20m, 24.6m) },
-                docs.Select(d => (d.stockName, d.Dates.dateIssue.Day, d.Netto.amount, d.Brutto.amount)));
+            Assert.Equal(new[] { (1, "Magazyn główny", 5, 50m, 61.5m), (2, "Magazyn główny", 6, 40m, 49.2m), (3, "Bar", 5, 20m, 24.6m) },
+                docs.Select(d => (d.id, d.stockName, d.Dates.dateIssue.Day, d.Netto.amount, d.Brutto.amount)));
             Assert.All(docs, d => Assert.Equal((10, 0, 0), (d.Org.id, d.Items.Count, d.Taxex.Count)));
         }
 

@@ -1,17 +1,20 @@
 // Stand-in for the four web services that the library reads, which can't be had here: the
 // point-of-sale service (/pos/), the stock service (/stock/), the newer stock service (/stocknew/)
-// and the reservation service (/reservation/), under one address. It serves the GET requests that
-// the library sends over a JSON data file: it checks credentials and tokens, picks records by
-// organisation, kind, stock and date range, and pages them.
+// and the reservation service (/reservation/), under one address. It serves the requests that the
+// library sends over a JSON data file: it takes credentials only as the form of a POST to
+// oauth/token, checks them and the tokens, picks records by organisation, kind, stock and date
+// range, and pages them.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -67,7 +70,11 @@ namespace Stubs.Services
                 JToken body;
                 try
                 {
-                    body = Answer(context.Request.Url.AbsolutePath.Trim('/'), context.Request.QueryString);
+                    NameValueCollection q = context.Request.QueryString;
+                    if (context.Request.HttpMethod == "POST")
+                        using (StreamReader form = new StreamReader(context.Request.InputStream))
+                            q = HttpUtility.ParseQueryString(form.ReadToEnd());
+                    body = Answer(context.Request.HttpMethod, context.Request.Url.AbsolutePath.Trim('/'), q);
                 }
                 catch (Exception e)
                 {
@@ -83,7 +90,7 @@ namespace Stubs.Services
             }
         }
 
-        private JToken Answer(string path, NameValueCollection q)
+        private JToken Answer(string method, string path, NameValueCollection q)
         {
             int slash = path.IndexOf('/');
             string service = slash < 0 ? path : path.Substring(0, slash);
@@ -101,7 +108,7 @@ namespace Stubs.Services
             if (path == "oauth/token")
             {
                 JToken c = svc["credentials"];
-                if (q["grant_type"] != "password" || q["client_id"] != (string)c["client_id"] || q["client_secret"] != (string)c["client_secret"]
+                if (method != "POST" || q["grant_type"] != "password" || q["client_id"] != (string)c["client_id"] || q["client_secret"] != (string)c["client_secret"]
                     || q["username"] != (string)c["username"] || q["password"] != (string)c["password"])
                     throw new UnauthorizedAccessException();
                 string token = Guid.NewGuid().ToString("N");
