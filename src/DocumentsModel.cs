@@ -404,7 +404,7 @@ namespace bradaLin
 
                 terminals.GetTerminals(org);
                 ReportsPacks response;
-                string serwer = (string)org.serverParameters.fullAddress;
+                string serwer = org.serverParameters.fullAddress;
                 string page = "api/v2/organization/" + org.id + "/reportPOS";
 
                 page += "?access_token=" + Api.POSToken.access_token;
@@ -511,7 +511,7 @@ namespace bradaLin
             if (Api.POSToken != null && !string.IsNullOrEmpty(Api.POSToken.access_token))
             {
                 terminals response;
-                string serwer = (string)org.serverParameters.fullAddress;
+                string serwer = org.serverParameters.fullAddress;
                 string page = "api/v2/organization/" + org.id + "/venueTerminal";
 
                 // Only the first 100 terminals are fetched. Terminals beyond that are never
