@@ -144,14 +144,10 @@ namespace bradaLin
         
 
         /// <summary>
-        /// Fills Netto and Brutto on each tax line in place and returns the same list; nettosum and
-        /// brutto are summed but not returned.
+        /// Fills Netto and Brutto on each tax line in place and returns the same list.
         /// </summary>
         public List<InvoiceTax> RecalcTaxes (List<InvoiceTax> TaxList)
         {
-            decimal nettosum = 0;
-            decimal brutto = 0;
-
             // For warehouse and stock-invoice documents one side is recomputed from the other by
             // rate. Gross pricing example: 123.00 at 23% gives 123.00 / 1.23 = 100.00 net.
             if (document != null || gsInv!=null)
@@ -163,8 +159,6 @@ namespace bradaLin
                         decimal pTax = tax.tax.amount;                       
                         tax.Brutto = tax.priceBrutto.amount;
                         tax.Netto = Math.Round(tax.Brutto / ((100 + pTax) / 100), 2);
-                        nettosum += tax.Netto;
-                        brutto += tax.Brutto;
                     }
                 }
                 else
@@ -176,8 +170,6 @@ namespace bradaLin
                         // Net pricing example: 100.00 at 8% gives 100.00 * 1.08 = 108.00 gross,
                         // rounded to two places.
                         tax.Brutto = Math.Round(tax.Netto * ((100 + pTax) / 100), 2);
-                        nettosum += tax.Netto;
-                        brutto += tax.Brutto;
                     }
                 } 
             }
@@ -188,8 +180,6 @@ namespace bradaLin
                 {
                     tax.Netto = tax.priceNetto.amount;
                     tax.Brutto = tax.priceBrutto.amount;
-                    nettosum += tax.Netto;
-                    brutto += tax.Brutto;                   
                 }
             }
             return TaxList;

@@ -50,9 +50,6 @@ namespace bradaLin
 
                     IRestResponse<StockInvoicePack> response = client.Execute<StockInvoicePack>(request);
 
-                    var contnet = response.Content;
-
-
                     // response.Data is dereferenced directly; if deserialization fails, Data is
                     // null and this throws.
                     List<StockInvoice> newDocs = response.Data.data;
@@ -237,7 +234,6 @@ namespace bradaLin
             if (Api.StockTokenNew != null && !String.IsNullOrEmpty(Api.StockTokenNew.access_token))
             {
                 string resource = "api/" + org.id + "/purchase_orders";
-                int size = 500;
                 resource += "?access_token=" + HttpUtility.UrlEncode(Api.StockTokenNew.access_token);
 
                 // Same shape as the invoice range, but with hours and minutes; a midnight to gives
@@ -253,8 +249,6 @@ namespace bradaLin
                     RestRequest request = new RestRequest(resource + "&page=" + pageNr, Method.GET);
 
                     IRestResponse<GSResponse> response = client.Execute<GSResponse>(request);
-
-                    var contnet = response.Content;
 
                     // The token is masked in the trace by replacing its URL-encoded form, which
                     // matches how it was appended to resource.
@@ -784,8 +778,6 @@ namespace bradaLin
                 InvoiceInfoPack invPack;
 
                 string serwer = "https://s1demo.gopos.pl";
-                if (org.id == 2)
-                { }
                 // The address of the organisation's own server always replaces the default set
                 // just above.
                 serwer = org.serverParameters.fullAddress;
