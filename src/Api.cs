@@ -96,17 +96,9 @@ namespace bradaLin
                 return POSToken;
             }
 
-            // Credentials travel form-encoded in the body of a POST, so they stay out of URLs and
-            // logs, and characters such as '&', '#' or '+' in a password reach the service as they
-            // are.
-            string url = "/oauth/token";
-
-
-
             var client = new RestClient(Api.PosSerwer);
 
-            var request = new RestRequest(url, Method.POST);
-            request.AddParameter("client_id", Api.PosClientId).AddParameter("client_secret", Api.PosClientSecret).AddParameter("grant_type", "password").AddParameter("username", Api.PosEmail).AddParameter("password", Api.PosPassword);
+            var request = PasswordGrant(Api.PosClientId, Api.PosClientSecret, Api.PosEmail, Api.PosPassword);
             var queryResult = client.Execute<TokenInfo>(request);
             var d = queryResult.Data;
             // A failed request leaves Data null; the old token stays cached and null is returned
@@ -134,12 +126,9 @@ namespace bradaLin
 
 
 
-            string url = "/oauth/token";
-
             var client = new RestClient(Api.StockSerwer);
 
-            var request = new RestRequest(url, Method.POST);
-            request.AddParameter("client_id", Api.StockClientId).AddParameter("client_secret", Api.StockClientSecret).AddParameter("grant_type", "password").AddParameter("username", Api.StockEmail).AddParameter("password", Api.StockPassword);
+            var request = PasswordGrant(Api.StockClientId, Api.StockClientSecret, Api.StockEmail, Api.StockPassword);
             var queryResult = client.Execute<TokenInfo>(request);
             var d = queryResult.Data;
             if (d != null)
@@ -161,11 +150,9 @@ namespace bradaLin
             {
                 return StockTokenNew;
             }
-            string url = "/oauth/token";
             var client = new RestClient(Api.StockNewSerwer);
 
-            var request = new RestRequest(url, Method.POST);
-            request.AddParameter("client_id", Api.StockNewClientId).AddParameter("client_secret", Api.StockNewClientSecret).AddParameter("grant_type", "password").AddParameter("username", Api.StockNewEmail).AddParameter("password", Api.StockNewPassword);
+            var request = PasswordGrant(Api.StockNewClientId, Api.StockNewClientSecret, Api.StockNewEmail, Api.StockNewPassword);
             var queryResult = client.Execute<TokenInfo>(request);
             var d = queryResult.Data;
             if (d != null)
@@ -178,5 +165,16 @@ namespace bradaLin
             return d;
         }
 
+        /// <summary>
+        /// The token request of every service. Credentials travel form-encoded in the body of a
+        /// POST, so they stay out of URLs and logs, and characters such as '&amp;', '#' or '+' in a
+        /// password reach the service as they are.
+        /// </summary>
+        private static RestRequest PasswordGrant(string clientId, string clientSecret, string username, string password)
+        {
+            var request = new RestRequest("/oauth/token", Method.POST);
+            request.AddParameter("client_id", clientId).AddParameter("client_secret", clientSecret).AddParameter("grant_type", "password").AddParameter("username", username).AddParameter("password", password);
+            return request;
+        }
     }
 }
